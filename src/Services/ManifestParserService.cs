@@ -1,3 +1,4 @@
+using System.IO;
 using System.IO.Compression;
 using System.Xml.Linq;
 using SCORM_Multi_Language_Wrapper.Models;

@@ -1,0 +1,31 @@
+using System;
+using System.Windows.Input;
+
+namespace SCORM_Multi_Language_Wrapper.Helpers
+{
+    /// <summary>
+    /// Runs an action with the command parameter; CanExecute is re-queried whenever WPF suggests it,
+    /// so buttons enable and disable themselves.
+    /// </summary>
+    public class RelayCommand : ICommand
+    {
+        private readonly Action<object> _execute;
+        private readonly Predicate<object>? _canExecute;
+
+        public RelayCommand(Action<object> execute, Predicate<object>? canExecute = null)
+        {
+            _execute = execute;
+            _canExecute = canExecute;
+        }
+
+        public event EventHandler? CanExecuteChanged
+        {
+            add => CommandManager.RequerySuggested += value;
+            remove => CommandManager.RequerySuggested -= value;
+        }
+
+        public bool CanExecute(object? parameter) => _canExecute?.Invoke(parameter!) ?? true;
+
+        public void Execute(object? parameter) => _execute(parameter!);
+    }
+}
