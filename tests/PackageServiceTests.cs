@@ -1,0 +1,57 @@
+using System.IO.Compression;
+using SCORM_Multi_Language_Wrapper.Models;
+using SCORM_Multi_Language_Wrapper.Services;
+using Xunit;
+
+namespace SCORM_Multi_Language_Wrapper.Tests
+{
+    public class PackageServiceTests : IDisposable
+    {
+        private readonly TestZip _zips = new TestZip();
+        private readonly PackageService _service = new PackageService();
+
+        public void Dispose() => _zips.Dispose();
+
+        private static LanguageSco Row(string language, string label, string zipPath, string launchFile) =>
+            new LanguageSco { Language = language, Label = label, ZipFilePath = zipPath, DetectedLaunchFile = launchFile, IsValid = true };
+
+        private ScormConfiguration TwoLanguageConfig(string scormVersion)
+        {
+            var config = new ScormConfiguration { CourseTitle = "Safety", CourseId = "SAFETY", ScormVersion = scormVersion, ScoRootFolder = "Safety" };
+            config.Languages.Add(Row("en", "English", _zips.Make("en.zip", ("safety_en/index.html", "EN"), ("safety_en/js/app.js", "//")), "index.html"));
+            config.Languages.Add(Row("fr", "Français", _zips.Make("fr.zip", ("story.html", "FR"), ("imsmanifest.xml", "<manifest/>")), "story.html"));
+            // A row without a package is left out of the export.
+            config.Languages.Add(new LanguageSco { Language = "de", Label = "Deutsch" });
+            return config;
+        }
+
+        [Fact]
+        public async Task GeneratePackageAsync_TwoLanguages_WritesManifestAndScosWithTopFolderStripped()
+        {
+            var output = Path.Combine(_zips.Folder, "out.zip");
+
+            await _service.GeneratePackageAsync(TwoLanguageConfig("2004"), output);
+
+            using var archive = ZipFile.OpenRead(output);
+            var manifest = TestZip.Read(archive, "imsmanifest.xml");
+            Assert.Contains("<schemaversion>2004 4th Edition</schemaversion>", manifest);
+            Assert.Contains("href=\"scos/Safety_en/index.html\"", manifest);
+            Assert.Contains("href=\"scos/Safety_fr/story.html\"", manifest);
+            Assert.DoesNotContain("RES_de", manifest);
+            Assert.Equal("EN", TestZip.Read(archive, "scos/Safety_en/index.html"));
+            Assert.NotNull(archive.GetEntry("scos/Safety_en/js/app.js"));
+            Assert.Equal("FR", TestZip.Read(archive, "scos/Safety_fr/story.html"));
+        }
+
+        [Fact]
+        public async Task GeneratePackageAsync_RejectsEntryThatEscapesTheFolder()
+        {
+            var config = new ScormConfiguration();
+            config.Languages.Add(Row("en", "English", _zips.Make("evil.zip", ("index.html", "x"), ("../evil.txt", "x")), "index.html"));
+            var output = Path.Combine(_zips.Folder, "out.zip");
+
+            await Assert.ThrowsAsync<IOException>(() => _service.GeneratePackageAsync(config, output));
+            Assert.False(File.Exists(output));
+        }
+    }
+}
