@@ -4,14 +4,16 @@ using System.ComponentModel;
 namespace SCORM_Multi_Language_Wrapper.Models
 {
     /// <summary>
-    /// Only CourseId, CourseTitle and ScormVersion raise change notifications. Assigning any
-    /// auto-property in code will not refresh controls bound to it.
+    /// Only CourseId, CourseTitle, ScoRootFolder, ScoLaunchFile and ScormVersion raise change
+    /// notifications. Assigning any auto-property in code will not refresh controls bound to it.
     /// </summary>
     public class ScormConfiguration : INotifyPropertyChanged
     {
         private string _courseId = "MANIFEST_001";
         private string _courseTitle = "Multi-Language Training Course";
         private string _scormVersion = "1.2";
+        private string _scoRootFolder = "My_Training_Module";
+        private string _scoLaunchFile = "index_lms_html5.html";
 
         public string CourseId
         {
@@ -25,7 +27,11 @@ namespace SCORM_Multi_Language_Wrapper.Models
             set { _courseTitle = value; OnPropertyChanged(nameof(CourseTitle)); }
         }
 
-        public string ScoRootFolder { get; set; } = "My_Training_Module";
+        public string ScoRootFolder
+        {
+            get => _scoRootFolder;
+            set { _scoRootFolder = value; OnPropertyChanged(nameof(ScoRootFolder)); }
+        }
 
         /// <summary>
         /// Adding or removing items notifies through the collection. Replacing the whole collection
@@ -45,7 +51,11 @@ namespace SCORM_Multi_Language_Wrapper.Models
 
         public string LaunchCourseText { get; set; } = "Launch Course";
 
-        public string ScoLaunchFile { get; set; } = "index_lms_html5.html";
+        public string ScoLaunchFile
+        {
+            get => _scoLaunchFile;
+            set { _scoLaunchFile = value; OnPropertyChanged(nameof(ScoLaunchFile)); }
+        }
 
         public string DefaultLanguage { get; set; } = "English";
 

@@ -116,11 +116,12 @@ namespace SCORM_Multi_Language_Wrapper.ViewModels
 
         private void AddLanguage()
         {
-            // The name comes from the count, so after a removal it can repeat an existing one:
-            // with lang1..lang3 and lang2 removed, the next is "lang3".
+            // The first lang{n} that no row uses yet.
+            var number = 1;
+            while (Configuration.Languages.Any(l => l.Language == $"lang{number}")) number++;
             var newLanguage = new LanguageSco 
             { 
-                Language = $"lang{Configuration.Languages.Count + 1}", 
+                Language = $"lang{number}", 
                 Label = string.Empty 
             };
             // Insert also raises CollectionChanged, which subscribes the item again, so each
