@@ -44,6 +44,31 @@ namespace SCORM_Multi_Language_Wrapper.Tests
         }
 
         [Fact]
+        public async Task GeneratePackageAsync_WritesLandingPageFilesAndLogoAtRoot()
+        {
+            var config = TwoLanguageConfig("1.2");
+            config.LandingPageSettings.ShowLogo = true;
+            config.LandingPageSettings.LogoPath = Path.Combine(_zips.Folder, "brand.png");
+            File.WriteAllText(config.LandingPageSettings.LogoPath, "PNG");
+            var output = Path.Combine(_zips.Folder, "out.zip");
+
+            await _service.GeneratePackageAsync(config, output);
+
+            using var archive = ZipFile.OpenRead(output);
+            var index = TestZip.Read(archive, "index.html");
+            Assert.Contains("<script src=\"conf/conf.js\"></script>", index);
+            Assert.Contains("<img src=\"logo.png\"", index);
+            Assert.Equal("PNG", TestZip.Read(archive, "logo.png"));
+            Assert.Contains(".launch-button", TestZip.Read(archive, "styles.css"));
+            Assert.Contains("var API = {", TestZip.Read(archive, "scormAPI.js"));
+            Assert.Contains("function initializeWrapper()", TestZip.Read(archive, "wrapper.js"));
+            var conf = TestZip.Read(archive, "conf/conf.js");
+            Assert.Contains("{ lang: \"en\", label: \"English\", launchFile: \"index.html\" }", conf);
+            Assert.Contains("{ lang: \"fr\", label: \"Français\", launchFile: \"story.html\" }", conf);
+            Assert.DoesNotContain("\"de\"", conf);
+        }
+
+        [Fact]
         public async Task GeneratePackageAsync_RejectsEntryThatEscapesTheFolder()
         {
             var config = new ScormConfiguration();

@@ -40,6 +40,19 @@ namespace SCORM_Multi_Language_Wrapper.Services
                     string manifestContent = GenerateManifest(config);
                     File.WriteAllText(Path.Combine(tempDir, "imsmanifest.xml"), manifestContent);
 
+                    // Landing page files at the root, where index.html links them
+                    File.WriteAllText(Path.Combine(tempDir, "index.html"), GenerateIndexHtml(config));
+                    File.WriteAllText(Path.Combine(tempDir, "styles.css"), GenerateStylesCss(config));
+                    Directory.CreateDirectory(Path.Combine(tempDir, "conf"));
+                    File.WriteAllText(Path.Combine(tempDir, "conf", "conf.js"), GenerateConfigurationJs(config));
+                    File.WriteAllText(Path.Combine(tempDir, "scormAPI.js"), GenerateScormApiJs());
+                    File.WriteAllText(Path.Combine(tempDir, "wrapper.js"), GenerateWrapperJs());
+                    var landing = config.LandingPageSettings;
+                    if (landing.ShowLogo && !string.IsNullOrEmpty(landing.LogoPath))
+                    {
+                        File.Copy(landing.LogoPath, Path.Combine(tempDir, $"logo{Path.GetExtension(landing.LogoPath)}"));
+                    }
+
                     // Create the final ZIP file - files at root, scos folder will contain all language SCOs
                     if (File.Exists(outputPath))
                     {
