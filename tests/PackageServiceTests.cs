@@ -69,6 +69,23 @@ namespace SCORM_Multi_Language_Wrapper.Tests
         }
 
         [Fact]
+        public void GeneratePreviewHtml_CarriesDesignAndLanguagesInline()
+        {
+            var config = TwoLanguageConfig("1.2");
+            config.LandingPageSettings.BackgroundColor = "#224466";
+            config.LandingPageSettings.TitleFontSize = "48";
+
+            var html = _service.GeneratePreviewHtml(config);
+
+            Assert.Contains("background-color: #224466;", html);
+            Assert.Contains("font-size: 48px;", html);
+            Assert.Contains("{ lang: \"fr\", label: \"Français\", launchFile: \"story.html\" }", html);
+            Assert.Contains("function initializeWrapper()", html);
+            Assert.DoesNotContain("href=\"styles.css\"", html);
+            Assert.DoesNotContain("src=\"conf/conf.js\"", html);
+        }
+
+        [Fact]
         public async Task GeneratePackageAsync_RejectsEntryThatEscapesTheFolder()
         {
             var config = new ScormConfiguration();

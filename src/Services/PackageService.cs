@@ -130,16 +130,22 @@ namespace SCORM_Multi_Language_Wrapper.Services
                 logoHtml = $"<img src=\"{logoSrc}\" alt=\"Logo\" class=\"logo\" />";
             }
 
+            // The preview is one file opened from the temp folder, so it carries its stylesheet
+            // and scripts inline; the exported page links the files beside it.
+            string headAssets = isPreview
+                ? $"<style>\n{GenerateStylesCss(config)}\n</style>\n<script>\n{GenerateConfigurationJs(config)}\n{GenerateScormApiJs()}\n{GenerateWrapperJs()}\n</script>"
+                : @"<link rel=""stylesheet"" href=""styles.css"">
+    <script src=""conf/conf.js""></script>
+    <script src=""scormAPI.js""></script>
+    <script src=""wrapper.js""></script>";
+
             return $@"<!DOCTYPE html>
 <html lang=""en"">
 <head>
     <meta charset=""UTF-8"">
     <meta name=""viewport"" content=""width=device-width, initial-scale=1.0"">
     <title>{EscapeHtml(config.CourseTitle)}</title>
-    <link rel=""stylesheet"" href=""styles.css"">
-    <script src=""conf/conf.js""></script>
-    <script src=""scormAPI.js""></script>
-    <script src=""wrapper.js""></script>
+    {headAssets}
 </head>
 <body>
     <div class=""container"">
