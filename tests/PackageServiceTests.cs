@@ -1,4 +1,5 @@
 using System.IO.Compression;
+using System.Xml.Linq;
 using SCORM_Multi_Language_Wrapper.Models;
 using SCORM_Multi_Language_Wrapper.Services;
 using Xunit;
@@ -41,6 +42,38 @@ namespace SCORM_Multi_Language_Wrapper.Tests
             Assert.Equal("EN", TestZip.Read(archive, "scos/Safety_en/index.html"));
             Assert.NotNull(archive.GetEntry("scos/Safety_en/js/app.js"));
             Assert.Equal("FR", TestZip.Read(archive, "scos/Safety_fr/story.html"));
+        }
+
+        [Fact]
+        public async Task GeneratePackageAsync_2004_WritesSequencingInEachItemOnlyWhenUsed()
+        {
+            XNamespace cp = "http://www.imsglobal.org/xsd/imscp_v1p1", ss = "http://www.imsglobal.org/xsd/imsss";
+            var config = TwoLanguageConfig("2004");
+            config.CompletionSetByContent = false;
+            config.ObjectiveSetByContent = true;
+            foreach (var useSequencing in new[] { true, false })
+            {
+                config.UseSequencing = useSequencing;
+                var output = Path.Combine(_zips.Folder, $"seq_{useSequencing}.zip");
+
+                await _service.GeneratePackageAsync(config, output);
+
+                using var archive = ZipFile.OpenRead(output);
+                var manifest = XDocument.Parse(TestZip.Read(archive, "imsmanifest.xml"));
+                var items = manifest.Descendants(cp + "item").ToList();
+                Assert.Equal(2, items.Count);
+                if (!useSequencing)
+                {
+                    Assert.Empty(manifest.Descendants(ss + "sequencing"));
+                    continue;
+                }
+                foreach (var item in items)
+                {
+                    var controls = item.Element(ss + "sequencing")!.Element(ss + "deliveryControls")!;
+                    Assert.Equal("false", (string?)controls.Attribute("completionSetByContent"));
+                    Assert.Equal("true", (string?)controls.Attribute("objectiveSetByContent"));
+                }
+            }
         }
 
         [Fact]

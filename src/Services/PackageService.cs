@@ -838,6 +838,12 @@ function launchCourse() {
                 
                 sb.AppendLine($"      <item identifier=\"{itemId}\" identifierref=\"{resourceId}\" isvisible=\"true\">");
                 sb.AppendLine($"        <title>{EscapeXml(labelText)}</title>");
+                if (config.UseSequencing)
+                {
+                    sb.AppendLine($"        <imsss:sequencing>");
+                    sb.AppendLine($"          <imsss:deliveryControls completionSetByContent=\"{config.CompletionSetByContent.ToString().ToLowerInvariant()}\" objectiveSetByContent=\"{config.ObjectiveSetByContent.ToString().ToLowerInvariant()}\" />");
+                    sb.AppendLine($"        </imsss:sequencing>");
+                }
                 sb.AppendLine($"      </item>");
             }
 
