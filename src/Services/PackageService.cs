@@ -841,7 +841,7 @@ function launchCourse() {
                 if (config.UseSequencing)
                 {
                     sb.AppendLine($"        <imsss:sequencing>");
-                    sb.AppendLine($"          <imsss:deliveryControls completionSetByContent=\"{config.CompletionSetByContent.ToString().ToLowerInvariant()}\" objectiveSetByContent=\"{config.ObjectiveSetByContent.ToString().ToLowerInvariant()}\" />");
+                    sb.AppendLine($"          <imsss:deliveryControls completionSetByContent=\"{config.CompletionSetByContent.ToString().ToLower()}\" objectiveSetByContent=\"{config.ObjectiveSetByContent.ToString().ToLower()}\" />");
                     sb.AppendLine($"        </imsss:sequencing>");
                 }
                 sb.AppendLine($"      </item>");
