@@ -90,12 +90,12 @@ namespace SCORM_Multi_Language_Wrapper.Services
                 // GetNamespaceOfPrefix returns null when the root declares no "adlcp" prefix, so
                 // the 1.2 namespace becomes the default; nsAdlCp is not read again in this method.
                 XNamespace nsAdlCp = root.GetNamespaceOfPrefix("adlcp") 
-                    ?? (XNamespace)"http://www.adlnet.org/xsd/adlcp_rootv1p2";
+                    ?? "http://www.adlnet.org/xsd/adlcp_rootv1p2";
                 
                 // Try to find adlcp namespace with common alternatives
                 if (nsAdlCp == null || nsAdlCp.ToString() == string.Empty)
                 {
-                    nsAdlCp = (XNamespace)"http://www.adlnet.org/xsd/adlcp_v1p3";
+                    nsAdlCp = "http://www.adlnet.org/xsd/adlcp_v1p3";
                 }
 
                 // Extract course ID from identifier attribute

@@ -363,7 +363,7 @@ namespace SCORM_Multi_Language_Wrapper.ViewModels
                 // Generate preview HTML and save to temp folder
                 var previewHtml = _packageService.GeneratePreviewHtml(Configuration);
                 // The file name is fixed, so each preview overwrites the one before it.
-                var tempPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "scorm_preview.html");
+                var tempPath = Path.Combine(Path.GetTempPath(), "scorm_preview.html");
                 File.WriteAllText(tempPath, previewHtml);
                 
                 // Open in default browser
