@@ -155,10 +155,10 @@ namespace SCORM_Multi_Language_Wrapper.Services
                 if (string.IsNullOrEmpty(packageInfo.CourseTitle))
                 {
                     // Try lom title
-                    var lomMetadata = metadata?.Descendants().FirstOrDefault(e => e.Name.LocalName == "title");
-                    if (lomMetadata != null)
+                    var lomTitle = metadata?.Descendants().FirstOrDefault(e => e.Name.LocalName == "title");
+                    if (lomTitle != null)
                     {
-                        var langString = lomMetadata.Descendants().FirstOrDefault(e => e.Name.LocalName == "langstring");
+                        var langString = lomTitle.Descendants().FirstOrDefault(e => e.Name.LocalName == "langstring");
                         if (langString != null)
                         {
                             packageInfo.CourseTitle = langString.Value.Trim();
